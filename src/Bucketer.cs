@@ -22,7 +22,7 @@ public class Bucketer
 		}
 		if (!Double.IsPositiveInfinity(sortedBuckets[sortedBuckets.Length - 1].maxExclusive))
 		{
-			throw new ArgumentException("Firsts bucket (the underflow bucket) must start with negative infinity");
+			throw new ArgumentException("Last bucket (the overflow bucket) must end with positive infinity");
 		}
 		for (var i = 0; i < sortedBuckets.Length - 1; i++)
 		{

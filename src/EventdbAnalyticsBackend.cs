@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Facebook.MiniJSON;
 using Ralbevel;
 using UnityEngine;
@@ -27,6 +28,23 @@ internal class EventdbAnalyticsBackend : AnalyticsBackend
 		public static readonly String deviceId = "dev";
 		public static readonly String sessionId = "sess";
 		public static readonly String timestamp = "t";
+	}
+
+	/// <summary>
+	/// Records are kept on disk until they reach eventsUrl, sent on each flush and every 30 seconds.
+	/// </summary>
+	public EventdbAnalyticsBackend(String playerId, String eventsUrl)
+	{
+		this.playerId = playerId;
+		sessionId = Guid.NewGuid();
+		this.eventsUrl = eventsUrl;
+		httpClient = new HttpClient();
+		stackTracesAlreadyReported = new HashSet<string>();
+		nextEventId = 0;
+		unsentEvents = new DiskCachedQueue<String>(Path.Combine(Application.persistentDataPath, "unsent_analytics_events"),
+		                                           maxStorageBytes);
+		sendingTask = CoroutineTask.Successful();
+		sender = new GentlePoller(StartSendingUnsentEvents, TimeSpan.FromSeconds(30), TimeSpan.FromMinutes(10));
 	}
 
 	public void LogEvent(String eventName, Dictionary<AnalyticsParameter, AnalyticsValue> eventParams)

@@ -1,0 +1,9 @@
+using System;
+
+internal static class TimeUtils
+{
+	public static long GetCurrentUnixTimestampSeconds()
+	{
+		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+	}
+}

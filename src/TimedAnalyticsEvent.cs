@@ -1,0 +1,7 @@
+using System;
+using System.Collections.Generic;
+
+public interface TimedAnalyticsEvent
+{
+	void End(Dictionary<AnalyticsParameter, AnalyticsValue> additionalParams);
+}
