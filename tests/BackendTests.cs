@@ -28,11 +28,6 @@ public class BackendTests
 		}
 	}
 
-	private static Dictionary<AnalyticsParameter, AnalyticsValue> Params(AnalyticsParameter param, AnalyticsValue value)
-	{
-		return new Dictionary<AnalyticsParameter, AnalyticsValue> { { param, value } };
-	}
-
 	[Fact]
 	public void CompositeReachesEveryBackendWhenOneThrows()
 	{
@@ -44,8 +39,8 @@ public class BackendTests
 		var output = Output.Of(() =>
 		{
 			// Without a price, and without a level number at the level's end, Facebook throws.
-			composite.LogEvent("iap_bought", Params(Analytics.paramIAPName, "gems"));
-			composite.StartTimedEvent("level", Params("x", "1")).End(Params(Analytics.paramEndReason, "level_won"));
+			composite.LogEvent("iap_bought", Params.Of(Analytics.paramIAPName, "gems"));
+			composite.StartTimedEvent("level", Params.Of("x", "1")).End(Params.Of(Analytics.paramEndReason, "level_won"));
 			composite.FlushAsync();
 		});
 		Assert.Contains("Analytics event: iap_bought {\"iap_name\":\"gems\"}", output);
@@ -63,7 +58,7 @@ public class BackendTests
 		Application.LogCallback log = (condition, stackTrace, type) => logged.Add(condition);
 		Application.logMessageReceived += log;
 		Output.Of(() => new DebugLogAnalyticsBackend("[test] ").LogEvent("score",
-			Params("points", new BucketedAnalyticsValue(3, Bucketer.OfInts(1, 2, 5)))));
+			Params.Of("points", new BucketedAnalyticsValue(3, Bucketer.OfInts(1, 2, 5)))));
 		Application.logMessageReceived -= log;
 		Assert.Equal(new[] { "[test] Analytics event: score {\"points\":\"2-4\"}" }, logged);
 	}
@@ -77,8 +72,8 @@ public class BackendTests
 			{ Analytics.paramIAPName, "gems" }, { Analytics.paramIAPPrice, "0.99" }, { Analytics.paramIAPCurrency, "USD" }
 		};
 		Action<int, String> playLevel = (number, endReason) => facebook
-			.StartTimedEvent("level", Params(Analytics.paramLevelNumber, "" + number))
-			.End(Params(Analytics.paramEndReason, endReason));
+			.StartTimedEvent("level", Params.Of(Analytics.paramLevelNumber, "" + number))
+			.End(Params.Of(Analytics.paramEndReason, endReason));
 
 		FB.IsInitialized = false;
 		var beforeInit = Output.Of(() =>
@@ -121,8 +116,8 @@ public class BackendTests
 		var flurry = new FlurryAnalyticsBackend("player");
 		var output = Output.Of(() =>
 		{
-			flurry.StartTimedEvent("level", Params("try", "1"));
-			flurry.StartTimedEvent("level", Params("try", "2"));
+			flurry.StartTimedEvent("level", Params.Of("try", "1"));
+			flurry.StartTimedEvent("level", Params.Of("try", "2"));
 		}).Split('\n');
 		Assert.StartsWith("Flurry.LogEventWithParameters level {\"try\":\"1\"} True", output[0]);
 		Assert.StartsWith("Flurry.EndTimedEvent level {}", output[2]);

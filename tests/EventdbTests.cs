@@ -22,11 +22,6 @@ public class EventdbTests : IDisposable
 		server.Dispose();
 	}
 
-	private static Dictionary<AnalyticsParameter, AnalyticsValue> Params(AnalyticsParameter param, AnalyticsValue value)
-	{
-		return new Dictionary<AnalyticsParameter, AnalyticsValue> { { param, value } };
-	}
-
 	private static String[] Names(List<JsonElement> events)
 	{
 		return events.Select(ev => ev.GetProperty("ev").GetString()).ToArray();
@@ -37,10 +32,10 @@ public class EventdbTests : IDisposable
 	{
 		server.Start();
 		var eventdb = new EventdbAnalyticsBackend("player1", server.url);
-		eventdb.LogEvent("iap_bought", Params(Analytics.paramIAPName, "gems"));
-		var level = eventdb.StartTimedEvent("level", Params(Analytics.paramLevelNumber,
+		eventdb.LogEvent("iap_bought", Params.Of(Analytics.paramIAPName, "gems"));
+		var level = eventdb.StartTimedEvent("level", Params.Of(Analytics.paramLevelNumber,
 			new BucketedAnalyticsValue(3, Bucketer.OfInts(1, 5))));
-		level.End(Params(Analytics.paramEndReason, "level_won"));
+		level.End(Params.Of(Analytics.paramEndReason, "level_won"));
 		eventdb.FlushAsync();
 
 		var events = server.WaitForEvents("player1", 3, () => { });

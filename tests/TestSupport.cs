@@ -33,6 +33,14 @@ static class Output
 	}
 }
 
+static class Params
+{
+	public static Dictionary<AnalyticsParameter, AnalyticsValue> Of(AnalyticsParameter param, AnalyticsValue value)
+	{
+		return new Dictionary<AnalyticsParameter, AnalyticsValue> { { param, value } };
+	}
+}
+
 /// <summary>
 /// The eventdb server stand-in on a free loopback port, keeping the events that it receives.
 /// </summary>
