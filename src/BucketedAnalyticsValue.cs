@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 /**
  * This class is mostly useful for wrapped analytics servies, such as Flurry, which
@@ -16,12 +17,12 @@ internal class BucketedAnalyticsValue : AnalyticsValue
 	}
 
 	/// <summary>
-	/// The exact number, for services that accept raw values; ToString gives the bucket label
-	/// instead.
+	/// The exact number, for services that accept raw values, with a decimal point in any locale;
+	/// ToString gives the bucket label instead.
 	/// </summary>
 	public override String ToUnbucketedString()
 	{
-		return value.ToString();
+		return value.ToString(CultureInfo.InvariantCulture);
 	}
 
 	public override String ToString()

@@ -40,8 +40,8 @@ public class Bucketer
 		for (var i = 0; i < sortedBuckets.Length; i++)
 		{
 			// Buckets are contiguous and ascending, so the first max above the value gives the
-			// only bucket that holds it.
-			if (value < sortedBuckets[i].maxExclusive)
+			// only bucket that holds it; positive infinity goes to the last, overflow bucket.
+			if (value < sortedBuckets[i].maxExclusive || Double.IsPositiveInfinity(value) && i == sortedBuckets.Length - 1)
 			{
 				return sortedBuckets[i];
 			}

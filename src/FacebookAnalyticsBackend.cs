@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Facebook.Unity;
 
 /// <summary>
@@ -26,11 +27,11 @@ public class FacebookAnalyticsBackend : AnalyticsBackend
 			}
 			var fbParams = new Dictionary<string, object>();
 			fbParams["fb_content_id"] = eventParams[Analytics.paramIAPName].ToString();
-			// The price goes through its string form, so its ToString must give a number
-			// float.Parse accepts. A missing name, price or currency parameter throws
-			// KeyNotFoundException.
+			// The price goes through its string form, so its ToString must give a number with a
+			// decimal point, as the other backends send it. A missing name, price or currency
+			// parameter throws KeyNotFoundException.
 			FB.LogPurchase(
-				float.Parse(eventParams[Analytics.paramIAPPrice].ToString()),
+				float.Parse(eventParams[Analytics.paramIAPPrice].ToString(), CultureInfo.InvariantCulture),
 				eventParams[Analytics.paramIAPCurrency].ToString(),
 				fbParams
 			);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -86,6 +87,12 @@ public class BackendTests
 		FB.IsInitialized = true;
 		Assert.Contains("FB.LogPurchase 0.99 USD {\"fb_content_id\":\"gems\"}",
 		                Output.Of(() => facebook.LogEvent("iap_bought", purchase)));
+		// On a device that writes a comma the price is still 0.99, which the stand-in prints as 0,99.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		var commaDevice = Output.Of(() => facebook.LogEvent("iap_bought", purchase));
+		CultureInfo.CurrentCulture = culture;
+		Assert.Contains("FB.LogPurchase 0,99 USD", commaDevice);
 		var tutorial = Output.Of(() => playLevel(0, "level_won"));
 		Assert.Contains("FB.LogAppEvent fb_mobile_tutorial_completion", tutorial);
 		Assert.Contains("FB.LogAppEvent fb_mobile_level_achieved  {\"fb_level\":\"Tutorial3\",\"absolute_level_num\":0," +

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xunit;
 
 public class BucketerTests
@@ -64,5 +65,12 @@ public class BucketerTests
 		var value = new BucketedAnalyticsValue(3, Bucketer.OfInts(1, 2, 5));
 		Assert.Equal("2-4", value.ToString());
 		Assert.Equal("3", value.ToUnbucketedString());
+
+		// The raw number keeps a decimal point on a device that writes a comma.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		var raw = new BucketedAnalyticsValue(2.5, Bucketer.OfInts(1, 2, 5)).ToUnbucketedString();
+		CultureInfo.CurrentCulture = culture;
+		Assert.Equal("2.5", raw);
 	}
 }
