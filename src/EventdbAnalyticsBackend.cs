@@ -70,11 +70,11 @@ internal class EventdbAnalyticsBackend : AnalyticsBackend
 			// flood the queue. The event sent is itself routed through LogEvent.
 			if (stackTracesAlreadyReported.Add(stackTrace))
 			{
-				var level = new Dictionary<AnalyticsParameter, AnalyticsValue>();
-				level.Add("type", type.ToString());
-				level.Add("msg", logString);
-				level.Add("backtrace", stackTrace);
-				LogEvent("error", level);
+				var errorParams = new Dictionary<AnalyticsParameter, AnalyticsValue>();
+				errorParams.Add("type", type.ToString());
+				errorParams.Add("msg", logString);
+				errorParams.Add("backtrace", stackTrace);
+				LogEvent("error", errorParams);
 			}
 		}
 	}
