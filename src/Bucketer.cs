@@ -113,9 +113,8 @@ public class Bucketer
 			{
 				label = breaks[i - 1] + "-" + (breaks[i] - 1);
 			}
-			var newNum = (double) breaks[i];
 
-			buckets[i] = new Bucket(lastNum, newNum, label);
+			buckets[i] = new Bucket(lastNum, breaks[i], label);
 			lastNum = breaks[i];
 		}
 

@@ -100,7 +100,7 @@ public class FacebookAnalyticsBackend : AnalyticsBackend
 				{
 					fbParams["fb_level"] = "PostTutorial" + seqNum;
 				}
-				fbParams["absolute_level_num"] = (int) seqNum;
+				fbParams["absolute_level_num"] = seqNum;
 				fbParams[Analytics.paramEndReason.name] = additionalParams[Analytics.paramEndReason].ToString();
 				fbParams["fb_success"] = additionalParams[Analytics.paramEndReason].ToString() == "level_won" ? "1" : "0";
 				// Note: we don't know the score, but we can get that from eventdb.

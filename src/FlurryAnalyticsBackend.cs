@@ -15,8 +15,7 @@ class FlurryAnalyticsBackend : AnalyticsBackend
 	{
 		activeTimedEvents = new Dictionary<string, ActiveEvent>();
 		KHD.FlurryAnalytics.Instance.SetAppVersion(Constants.gameVersion);
-		bool debugLogEnabled = false;
-		KHD.FlurryAnalytics.Instance.SetDebugLogEnabled(debugLogEnabled);
+		KHD.FlurryAnalytics.Instance.SetDebugLogEnabled(false);
 		KHD.FlurryAnalytics.Instance.SetUserId(userId);
 		KHD.FlurryAnalytics.Instance.StartSession(iosApiKey, androidApiKey, true);
 	}
