@@ -17,14 +17,14 @@ namespace Facebook.Unity
 			Console.WriteLine("FB.Init");
 		}
 
-		public static void LogPurchase(float logPurchase, String currency = null, Dictionary<String, object> parameters = null)
+		public static void LogPurchase(float price, String currency = null, Dictionary<String, object> parameters = null)
 		{
-			Console.WriteLine("FB.LogPurchase " + logPurchase + " " + currency + " " + MiniJSON.Json.Serialize(parameters));
+			Console.WriteLine("FB.LogPurchase " + price + " " + currency + " " + MiniJSON.Json.Serialize(parameters));
 		}
 
-		public static void LogAppEvent(String logEvent, float? valueToSum = null, Dictionary<String, object> parameters = null)
+		public static void LogAppEvent(String eventName, float? valueToSum = null, Dictionary<String, object> parameters = null)
 		{
-			Console.WriteLine("FB.LogAppEvent " + logEvent + " " + valueToSum + " " + MiniJSON.Json.Serialize(parameters));
+			Console.WriteLine("FB.LogAppEvent " + eventName + " " + valueToSum + " " + MiniJSON.Json.Serialize(parameters));
 		}
 	}
 }
