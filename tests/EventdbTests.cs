@@ -4,21 +4,27 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
+using Ralbevel;
 using UnityEngine;
 using Xunit;
 
 public class EventdbTests : IDisposable
 {
+	private static readonly String queuePath = Path.Combine(Application.persistentDataPath, "unsent_analytics_events");
 	private readonly Server server = new Server();
 
 	public EventdbTests()
 	{
 		// Each test starts with no records left on disk.
-		File.Delete(Path.Combine(Application.persistentDataPath, "unsent_analytics_events"));
+		File.Delete(queuePath);
 	}
 
 	public void Dispose()
 	{
+		// Waits until the last upload has taken its records off the disk, so that it can't take
+		// the next test's records instead.
+		var unsent = new DiskCachedQueue<String>(queuePath, 0);
+		SpinWait.SpinUntil(() => unsent.Count == 0, 10000);
 		server.Dispose();
 	}
 
